@@ -110,10 +110,13 @@ namespace IXVEVO.Libraries.DriverPackBuilder
         public DpbClass(LogClass log)
         {
             backgroundWorker_Analyze = new BackgroundWorker();
+            backgroundWorker_Analyze.WorkerReportsProgress = true;
             backgroundWorker_Analyze.DoWork += new DoWorkEventHandler(backgroundWorker_Analyze_DoWork);
             backgroundWorker_Build = new BackgroundWorker();
+            backgroundWorker_Build.WorkerReportsProgress = true;
             backgroundWorker_Build.DoWork += new DoWorkEventHandler(backgroundWorker_Build_DoWork);
             backgroundWorker_Compress = new BackgroundWorker();
+            backgroundWorker_Compress.WorkerReportsProgress = true;
             backgroundWorker_Compress.DoWork += new DoWorkEventHandler(backgroundWorker_Compress_DoWork);
 
             m_Log = log;
