@@ -97,8 +97,9 @@ namespace IXVEVO.Libraries.DriverPackBuilder.Tests
         }
 
         [Fact]
-        public void ManifestXmlValidatesAgainstItsXsd_OneSoftPaqElementPerSoftPaq()
+        public void ManifestXmlValidatesAgainstItsXsd_OneSoftPaqElementPerSoftPaq_NamesAreEscaped()
         {
+            m_Dpb.Name = "Test & <Pack>";
             m_Dpb.GenerateManifestXmlFile();
             m_Dpb.GenerateManifestXsdFile();
 
@@ -108,6 +109,7 @@ namespace IXVEVO.Libraries.DriverPackBuilder.Tests
             XDocument manifest = XDocument.Load(reader);
             Assert.Equal(new[] { "sp1001:x64,x64/extra", "sp1002:audio" }, manifest.Descendants("SoftPaq")
                 .Select(softPaq => softPaq.Element("SoftPaqNumber").Value + ":" + string.Join(",", softPaq.Descendants("Dir").Select(dir => dir.Value))));
+            Assert.Equal("Test & <Pack>", manifest.Descendants("DriverPackTitle").Single().Value);
         }
 
         [Fact]

@@ -31,7 +31,7 @@ namespace IXVEVO.Libraries.DriverPackBuilder.Tests
         }
 
         [Fact]
-        public void DpbFileDecidesThePaths_OsBitnessFallsBackToGenericPaths()
+        public void DpbFileWithDpbInformationDecidesThePaths_OsBitnessFallsBackToGenericPaths()
         {
             using TestFolder folder = new TestFolder();
             folder.WriteCva("sp1001", "Driver - Network", "Intel", "DPBCompliant=0");
@@ -40,12 +40,15 @@ namespace IXVEVO.Libraries.DriverPackBuilder.Tests
             folder.WriteCva("sp1002", "Driver - Network", "Intel", "DPBCompliant=1\nWT64_INFPATH=drv");
             folder.Write("input/sp1002/sp1002.dpb", "[Private]\nDPBCompliant=1\nWT32_INFPATH=drv");
             folder.Write("input/sp1002/drv/a.inf");
+            folder.WriteCva("sp1003", "Driver - Network", "Intel", "DPBCompliant=1\nWT64_INFPATH=drv");
+            folder.Write("input/sp1003/sp1003.dpb", "[General]\nVendorName=Intel");
+            folder.Write("input/sp1003/drv/a.inf");
             DpbClass dpb = folder.NewDpbClass();
             dpb.OsBitness = "wt64_1909";
 
             TestFolder.Run(dpb.backgroundWorker_Analyze);
 
-            Assert.Equal("sp1001", Assert.Single(dpb.ListCandidateSoftPaqs).SoftPaqID);
+            Assert.Equal(new[] { "sp1001", "sp1003" }, dpb.ListCandidateSoftPaqs.Select(r => r.SoftPaqID).OrderBy(s => s));
             Assert.Equal("sp1002", Assert.Single(dpb.ListRejectedSoftPaqs).SoftPaqID);
         }
 

@@ -1397,9 +1397,13 @@ namespace IXVEVO.Libraries.DriverPackBuilder
                     if (File.Exists(dpbFilename))
                     {
                         CvaFile dpbFile = new CvaFile(m_Log, dpbFilename);
-                        arrayDpbDirectories = GetDpbPaths(dpbFile);
-                        if ((arrayDpbDirectories != null) && 
-                            (arrayDpbDirectories.Length > 0))
+                        string[] arrayDpbFileDirectories = GetDpbPaths(dpbFile);
+                        if (arrayDpbFileDirectories != null)
+                        {
+                            arrayDpbDirectories = arrayDpbFileDirectories;
+                        }
+                        if ((arrayDpbFileDirectories != null) && 
+                            (arrayDpbFileDirectories.Length > 0))
                         {
                             m_Log.LogStatus(string.Format("DPB Paths were found in DPB file [{0:s}]", dpbFile.Filename));
                         }
@@ -1595,6 +1599,7 @@ namespace IXVEVO.Libraries.DriverPackBuilder
             catch (System.Exception ex)
             {
                 m_Log.LogException(string.Format("[{0:s}] - {1:s}", strMethodName, ex.Message));
+                bResult = false;
             }
 
             m_Log.LogRoutineOut(strMethodName);
@@ -2414,9 +2419,9 @@ namespace IXVEVO.Libraries.DriverPackBuilder
                                     sw.WriteLine(string.Format("{0:s}<?xml version=\"1.0\" encoding=\"utf-8\"?>", PadLeft(0)));
                                     sw.WriteLine(string.Format("{0:s}<HPDriverPack schemaVersion=\"1.0\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xsi:noNamespaceSchemaLocation=\"{1:s}\">", PadLeft(0), constManifestXsdFilename));
                                     sw.WriteLine(string.Format("{0:s}<Info>", PadLeft(2)));
-                                    sw.WriteLine(string.Format("{0:s}<DriverPackTitle>{1:s}</DriverPackTitle>", PadLeft(4), Name));
+                                    sw.WriteLine(string.Format("{0:s}<DriverPackTitle>{1:s}</DriverPackTitle>", PadLeft(4), System.Security.SecurityElement.Escape(Name)));
                                     sw.WriteLine(string.Format("{0:s}<CreatedTime>{1:s}</CreatedTime>", PadLeft(4), DateTime.Now.ToUniversalTime()));
-                                    sw.WriteLine(string.Format("{0:s}<Author>{1:s}</Author>", PadLeft(4), Author));
+                                    sw.WriteLine(string.Format("{0:s}<Author>{1:s}</Author>", PadLeft(4), System.Security.SecurityElement.Escape(Author)));
                                     sw.WriteLine(string.Format("{0:s}<GeneratedBy>", PadLeft(4)));
                                     sw.WriteLine(string.Format("{0:s}<Tool>{1:s}</Tool>", PadLeft(6), constApplicationName));
                                     string strVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();                                    
@@ -2439,14 +2444,14 @@ namespace IXVEVO.Libraries.DriverPackBuilder
                                             strOldSoftPaqID = record.SoftPaqID;
                                             sw.WriteLine(string.Format("{0:s}<SoftPaq>", PadLeft(4)));
                                             sw.WriteLine(string.Format("{0:s}<SoftPaqNumber>{1:s}</SoftPaqNumber>", PadLeft(6), record.SoftPaqID));
-                                            sw.WriteLine(string.Format("{0:s}<SoftPaqTitle>{1:s}</SoftPaqTitle>", PadLeft(6), record.Name));
-                                            sw.WriteLine(string.Format("{0:s}<Version>{1:s}</Version>", PadLeft(6), record.Version));
+                                            sw.WriteLine(string.Format("{0:s}<SoftPaqTitle>{1:s}</SoftPaqTitle>", PadLeft(6), System.Security.SecurityElement.Escape(record.Name)));
+                                            sw.WriteLine(string.Format("{0:s}<Version>{1:s}</Version>", PadLeft(6), System.Security.SecurityElement.Escape(record.Version)));
                                             sw.WriteLine(string.Format("{0:s}<IncludedDir>", PadLeft(6)));
-                                            sw.WriteLine(string.Format("{0:s}<Dir>{1:s}</Dir>", PadLeft(8), record.DpbDirectory));
+                                            sw.WriteLine(string.Format("{0:s}<Dir>{1:s}</Dir>", PadLeft(8), System.Security.SecurityElement.Escape(record.DpbDirectory)));
                                         }
                                         else
                                         {
-                                            sw.WriteLine(string.Format("{0:s}<Dir>{1:s}</Dir>", PadLeft(8), record.DpbDirectory));
+                                            sw.WriteLine(string.Format("{0:s}<Dir>{1:s}</Dir>", PadLeft(8), System.Security.SecurityElement.Escape(record.DpbDirectory)));
                                         }
                                     }
 
