@@ -74,7 +74,7 @@ namespace IXVEVO.Libraries.DriverPackBuilder
         private string m_strInputDirectory = "";
         private string m_strBuildDirectory = "";
         private string m_strOutputDirectory = "";
-        private string m_eOsBitness = "";
+        private string m_strOsBitness = "";
         private string m_strOsBitnessText = "";
         private string[] m_arrayExtensions = new string[] { "*" };
 
@@ -217,8 +217,8 @@ namespace IXVEVO.Libraries.DriverPackBuilder
         /// </summary>
         public string OsBitness
         {
-            get { return m_eOsBitness; }
-            set { m_eOsBitness = value; }
+            get { return m_strOsBitness; }
+            set { m_strOsBitness = value; }
         }
 
         /// <summary>
@@ -887,7 +887,7 @@ namespace IXVEVO.Libraries.DriverPackBuilder
                 DateTime dt = DateTime.Now;
                 strNewZipFile = ReplaceInvalidCharacters(m_strName.Trim());
                 strNewZipFile = strNewZipFile.Replace(' ', '_');
-                strNewZipFile += "_" + m_eOsBitness.ToString();
+                strNewZipFile += "_" + m_strOsBitness;
                 strNewZipFile += "_" + dt.ToString("yyyy-MM-dd_HH-mm-ss");
                 strNewZipFile += ".zip";
             }
@@ -1445,16 +1445,16 @@ namespace IXVEVO.Libraries.DriverPackBuilder
                     m_Log.LogStatus(string.Format(""));
 
                     // Paths for the selected OS-Bitness
-                    arrayPaths = cf.GetDpbPaths(m_eOsBitness + "_INFPATH");
+                    arrayPaths = cf.GetDpbPaths(m_strOsBitness + "_INFPATH");
 
                     // Fall back to generic 32-bit paths
-                    if ((arrayPaths.Length == 0) && m_eOsBitness.ToUpper().StartsWith("WT32"))
+                    if ((arrayPaths.Length == 0) && m_strOsBitness.ToUpper().StartsWith("WT32"))
                     {
                         arrayPaths = cf.GetDpbPaths("WT32_INFPATH");
                     }
 
                     // Fall back to generic 64-bit paths
-                    if ((arrayPaths.Length == 0) && m_eOsBitness.ToUpper().StartsWith("WT64"))
+                    if ((arrayPaths.Length == 0) && m_strOsBitness.ToUpper().StartsWith("WT64"))
                     {
                         arrayPaths = cf.GetDpbPaths("WT64_INFPATH");
                     }
@@ -1463,11 +1463,11 @@ namespace IXVEVO.Libraries.DriverPackBuilder
                     string strTitle = !string.IsNullOrEmpty(cf.Key_SoftwareTitle_US) ? cf.Key_SoftwareTitle_US : cf.Filename;
                     if (arrayPaths.Length > 0)
                     {
-                        m_Log.LogStatus(string.Format("SoftPaq [{0:s}] paths for OS-Bitness [{1:s}] found", strTitle, m_eOsBitness.ToString()));
+                        m_Log.LogStatus(string.Format("SoftPaq [{0:s}] paths for OS-Bitness [{1:s}] found", strTitle, m_strOsBitness));
                     }
                     else
                     {
-                        m_Log.LogWarning(string.Format("SoftPaq [{0:s}] has no OS-Bitness paths for [{1:s}]", strTitle, m_eOsBitness.ToString()));
+                        m_Log.LogWarning(string.Format("SoftPaq [{0:s}] has no OS-Bitness paths for [{1:s}]", strTitle, m_strOsBitness));
                     }
                 }
                 else
