@@ -994,36 +994,31 @@ namespace IXVEVO.Libraries.DriverPackBuilder
                                 }
                                 else
                                 {
-                                    string strError2 = string.Format("No CVA files found in directory [{0:s}]", strInputDirectory);
-                                    e.Result = strError2;
+                                    e.Result = string.Format("No CVA files found in directory [{0:s}]", strInputDirectory);
                                     m_bAnalyzeCancel = true;
                                 }
                             }
                             else
                             {
-                                string strError2 = string.Format("Output directory [{0:s}] does not exists", strOutputDirectory);
-                                e.Result = strError2;
+                                e.Result = string.Format("Output directory [{0:s}] does not exists", strOutputDirectory);
                                 m_bAnalyzeCancel = true;
                             }
                         }
                         else
                         {
-                            string strError2 = string.Format("Invalid output directory");
-                            e.Result = strError2;
+                            e.Result = string.Format("Invalid output directory");
                             m_bAnalyzeCancel = true;
                         }
                     }
                     else
                     {
-                        string strError2 = string.Format("Input directory [{0:s}] does not exists", strInputDirectory);
-                        e.Result = strError2;
+                        e.Result = string.Format("Input directory [{0:s}] does not exists", strInputDirectory);
                         m_bAnalyzeCancel = true;
                     }
                 }
                 else
                 {
-                    string strError2 = string.Format("Invalid input directory");
-                    e.Result = strError2;
+                    e.Result = string.Format("Invalid input directory");
                     m_bAnalyzeCancel = true;
                 }
             }
@@ -1164,66 +1159,59 @@ namespace IXVEVO.Libraries.DriverPackBuilder
                                                     }
                                                     else
                                                     {
-                                                        string strError2 = string.Format("User cancellation detected.");
-                                                        m_Log.LogWarning(strError2);
-                                                        e.Result = strError2;
+                                                        string strError = string.Format("User cancellation detected.");
+                                                        m_Log.LogWarning(strError);
+                                                        e.Result = strError;
                                                         break;
                                                     }
                                                 }
                                             }
                                             else
                                             {
-                                                string strError2 = string.Format("No DPB-Compliant SoftPaqs found in directory [{0:s}]", strInputDirectory);
-                                                e.Result = strError2;
+                                                e.Result = string.Format("No DPB-Compliant SoftPaqs found in directory [{0:s}]", strInputDirectory);
                                                 m_bBuildCancel = true;
                                             }
                                         }
                                         else
                                         {
-                                            string strError2 = string.Format("Unable to create directory [{0:s}]", strLevel2);
-                                            e.Result = strError2;
+                                            e.Result = string.Format("Unable to create directory [{0:s}]", strLevel2);
                                             m_bBuildCancel = true;
                                         }
                                     }
                                     else
                                     {
-                                        string strError2 = string.Format("Unable to create directory [{0:s}]", strLevel1);
-                                        e.Result = strError2;
+                                        e.Result = string.Format("Unable to create directory [{0:s}]", strLevel1);
                                         m_bBuildCancel = true;
                                     }
                                 }
                                 else
                                 {
-                                    string strError2 = string.Format("User cancellation detected.");
-                                    m_Log.LogWarning(strError2);
-                                    e.Result = strError2;
+                                    string strError = string.Format("User cancellation detected.");
+                                    m_Log.LogWarning(strError);
+                                    e.Result = strError;
                                 }
                             }
                             else
                             {
-                                string strError2 = string.Format("Output directory [{0:s}] does not exists.", strBuildDirectory);
-                                e.Result = strError2;
+                                e.Result = string.Format("Output directory [{0:s}] does not exists.", strBuildDirectory);
                                 m_bBuildCancel = true;
                             }
                         }
                         else
                         {
-                            string strError2 = string.Format("Invalid output directory.");
-                            e.Result = strError2;
+                            e.Result = string.Format("Invalid output directory.");
                             m_bBuildCancel = true;
                         }
                     }
                     else
                     {
-                        string strError2 = string.Format("Input directory [{0:s}] does not exists.", strInputDirectory);
-                        e.Result = strError2;
+                        e.Result = string.Format("Input directory [{0:s}] does not exists.", strInputDirectory);
                         m_bBuildCancel = true;
                     }
                 }
                 else
                 {
-                    string strError2 = string.Format("Invalid input directory.");
-                    e.Result = strError2;
+                    e.Result = string.Format("Invalid input directory.");
                     m_bBuildCancel = true;
                 }
             }
