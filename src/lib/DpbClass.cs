@@ -1255,20 +1255,16 @@ namespace IXVEVO.Libraries.DriverPackBuilder
 
                 zipStream.Password = null;
 
-                int strBuildPathLength = strBuildPath.Length;
+                int iBuildPathLength = strBuildPath.Length;
 
-                List<string> filenames = new List<string>();
-
-                filenames.AddRange(Directory.GetFiles(strBuildPath, "*", SearchOption.AllDirectories));
-
-                string[] arr = filenames.ToArray();
+                string[] arrayFilenames = Directory.GetFiles(strBuildPath, "*", SearchOption.AllDirectories);
 
                 int iNumberFilesCompressed = 0;
 
-                foreach (string file in arr)
+                foreach (string file in arrayFilenames)
                 {
                     FileInfo fileInfo = new FileInfo(file);
-                    string strEntryName = ZipEntry.CleanName(file.Substring(strBuildPathLength));
+                    string strEntryName = ZipEntry.CleanName(file.Substring(iBuildPathLength));
 
                     m_Log.LogStatus(String.Format("Adding [{0:s}] to zipfile...", strEntryName));
 
@@ -1287,7 +1283,7 @@ namespace IXVEVO.Libraries.DriverPackBuilder
 
                     // Report % completion
                     iNumberFilesCompressed += 1;
-                    object[] arg = { iNumberFilesCompressed, arr.Length };
+                    object[] arg = { iNumberFilesCompressed, arrayFilenames.Length };
                     backgroundWorker_Compress.ReportProgress(0, arg);
                     
                     if (m_bCompressCancel == true)
@@ -1489,11 +1485,11 @@ namespace IXVEVO.Libraries.DriverPackBuilder
                 // Warning if path too long
                 if (strSourceDirectory.Length > 240)
                 {
-                    m_Log.LogWarning(string.Format("Length of directory [{0:s]}] is over 240 characters long.", strSourceDirectory));
+                    m_Log.LogWarning(string.Format("Length of directory [{0:s}] is over 240 characters long.", strSourceDirectory));
                 }
                 if (strTargetDirectory.Length > 240)
                 {
-                    m_Log.LogWarning(string.Format("Length of directory [{0:s]}] is over 240 characters long.", strTargetDirectory));
+                    m_Log.LogWarning(string.Format("Length of directory [{0:s}] is over 240 characters long.", strTargetDirectory));
                 }
 
                 // Create target directory
@@ -1520,19 +1516,18 @@ namespace IXVEVO.Libraries.DriverPackBuilder
                         break;
                     }
 
-                    string oldSourceDirectory = strOldSourceDirectory;
                     string oldDirectoryName = Path.GetFileName(strOldSourceDirectory);
                     string newTargetDirectory = Path.Combine(strTargetDirectory, oldDirectoryName);
 
                     try
                     {
-                        if (CopyDirectory(oldSourceDirectory, newTargetDirectory))
+                        if (CopyDirectory(strOldSourceDirectory, newTargetDirectory))
                         {
-                            m_Log.LogStatus(string.Format("Source Directory [{0:s}] copied successfully to Target Directory [{1:s}]", oldSourceDirectory, newTargetDirectory));
+                            m_Log.LogStatus(string.Format("Source Directory [{0:s}] copied successfully to Target Directory [{1:s}]", strOldSourceDirectory, newTargetDirectory));
                         }
                         else
                         {
-                            m_Log.LogError(string.Format("Error copying Source Directory [{0:s}] to Target Directory [{1:s}]", oldSourceDirectory, newTargetDirectory));
+                            m_Log.LogError(string.Format("Error copying Source Directory [{0:s}] to Target Directory [{1:s}]", strOldSourceDirectory, newTargetDirectory));
                             bResult = false;
                             break;
                         }
@@ -1548,21 +1543,20 @@ namespace IXVEVO.Libraries.DriverPackBuilder
                 // Copy each file into relative target directory
                 if (bResult == true)
                 {
-                    foreach (string strOldSourceFile in Directory.GetFiles(strSourceDirectory, "*.*", SearchOption.TopDirectoryOnly))
+                    foreach (string strSourceFile in Directory.GetFiles(strSourceDirectory, "*.*", SearchOption.TopDirectoryOnly))
                     {
                         if (m_bBuildCancel)
                         {
                             break;
                         }
 
-                        string strSourceFile = strOldSourceFile;
                         if (FileExtensionsIsInList(strSourceFile) == false)
                         {
                             m_Log.LogWarning(string.Format("Source File [{0:s}] not copied because extension is not in list.", strSourceFile));
                         }
                         else
                         {
-                            string oldFileName = Path.GetFileName(strOldSourceFile);
+                            string oldFileName = Path.GetFileName(strSourceFile);
                             string strTargetFile = Path.Combine(strTargetDirectory, oldFileName);
 
                             try
