@@ -663,15 +663,15 @@ namespace IXVEVO.Libraries.DriverPackBuilder
                 {
                     if (Directory.Exists(strReadMeDirectory))
                     {
-                        string strReadMeFilename = Path.Combine(strReadMeDirectory, constContentsFilename);
-                        if (!string.IsNullOrEmpty(strReadMeFilename))
+                        string strContentsFilename = Path.Combine(strReadMeDirectory, constContentsFilename);
+                        if (!string.IsNullOrEmpty(strContentsFilename))
                         {
-                            if (!File.Exists(strReadMeFilename))
+                            if (!File.Exists(strContentsFilename))
                             {
                                 // Create Contents File
                                 try
                                 {
-                                    sw = File.CreateText(strReadMeFilename);
+                                    sw = File.CreateText(strContentsFilename);
                                     sw.WriteLine(string.Format("IXVEVO Driver Pack Contents File"));
                                     sw.WriteLine(string.Format(""));
                                     sw.WriteLine(string.Format("Driver Pack Name:,{0:s}", ConvertToCSVField(Name.Trim())));
@@ -794,7 +794,7 @@ namespace IXVEVO.Libraries.DriverPackBuilder
                             }
                             else
                             {
-                                m_Log.LogError(string.Format("Contents file [{0:s}] already exists", strReadMeFilename));
+                                m_Log.LogError(string.Format("Contents file [{0:s}] already exists", strContentsFilename));
                             }
                         }
                         else
@@ -838,16 +838,16 @@ namespace IXVEVO.Libraries.DriverPackBuilder
                 {
                     if (Directory.Exists(strReadMeDirectory))
                     {
-                        string strReadMeFilename = Path.Combine(strReadMeDirectory, "DriverPackBuilder.log");
-                        if (!string.IsNullOrEmpty(strReadMeFilename))
+                        string strLogFilename = Path.Combine(strReadMeDirectory, "DriverPackBuilder.log");
+                        if (!string.IsNullOrEmpty(strLogFilename))
                         {
-                            if (!File.Exists(strReadMeFilename))
+                            if (!File.Exists(strLogFilename))
                             {
-                                File.Copy(m_Log.LogFilename, strReadMeFilename, true);
+                                File.Copy(m_Log.LogFilename, strLogFilename, true);
                             }
                             else
                             {
-                                m_Log.LogError(string.Format("Log file [{0:s}] already exists", strReadMeFilename));
+                                m_Log.LogError(string.Format("Log file [{0:s}] already exists", strLogFilename));
                             }
                         }
                         else
